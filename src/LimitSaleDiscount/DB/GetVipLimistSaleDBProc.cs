@@ -1,0 +1,49 @@
+namespace PromotionService.Proc.LimitSaleDiscount.DB
+{
+    using CommonService.Utils.Db;
+    using System;
+    using System.Configuration;
+    using System.Data;
+    using System.Runtime.CompilerServices;
+    using System.Text;
+
+    public class GetVipLimistSaleDBProc
+    {
+        public static bool GetVipLimistSale(int spid, int vipId, int storeId, int billId, out double saleCount_Day, out double saleCount_Activity, out string msg)
+        {
+            msg = "";
+            saleCount_Day = 0.0;
+            saleCount_Activity = 0.0;
+            try
+            {
+                StringBuilder builder = new StringBuilder();
+                builder.Length = 0;
+                builder.AppendLine(string.Concat(new object[] { "select GMSL from HYXGJL_GMSL where XGDBH =", billId, " and SP_ID=", spid, " and HYID = ", vipId, " " }));
+                if (ConfigurationManager.AppSettings["EightPointFive"] == "Y")
+                {
+                    builder.AppendLine(" and storeId=" + storeId);
+                }
+                if (DbUtils.GetCurrentDbType() == CommonService.Utils.Db.DbType.MySql)
+                {
+                    builder.AppendLine(" and JYRQ =  DATE_FORMAT(NOW(),'YYYY-MM-DD') ");
+                }
+                else
+                {
+                    builder.AppendLine(" and JYRQ = to_date(TO_CHAR(SYSDATE,'YYYY-MM-DD'),'YYYY-MM-DD') ");
+                }
+                builder.Length = 0;
+                builder.Append(string.Concat(new object[] { "select ", DbUtils.GetNvl("nvl(SUM(GMSL),0)"), " from HYXGJL_GMSL where XGDBH =", billId, " and SP_ID=", spid, " and HYID = ", vipId, " " }));
+                if (ConfigurationManager.AppSettings["EightPointFive"] == "Y")
+                {
+                    builder.AppendLine(" and storeId=" + storeId);
+                }
+            }
+            catch (Exception exception2)
+            {
+                msg = "网络连接中断！" + exception2.Message;
+                return false;
+            }
+            return true;
+        }
+    }
+}

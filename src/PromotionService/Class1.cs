@@ -1,0 +1,9 @@
+namespace PromotionService
+{
+    public class Class1
+    {
+        public Class1()
+        {
+        }
+    }
+}

@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using CommonService;
+using CommonService.PubData;
+using CommonService.CrmData;
+using BaseService.Common;
+using CommonService.Utils.Common;
+using PromotionService.Proc.VipDiscount.DB;
+
+namespace PromotionService.Proc.VipDiscount.Proc
+{
+    public class ProcessVipProc_SZSL
+    {
+        /// <summary>
+        /// 处理会员折扣
+        /// </summary>
+        public static void ProcessVip(int storeId, string sktno, VipCard vipInfo, List<Goods> GoodsList)
+        {
+            if (vipInfo == null || vipInfo.cardId <= 0)
+                return;
+
+            string msg = "";
+            SKT skt;
+            MsgInfo msginfo1;
+            BaseService.Common.SKTProc.GetSKTInfo(sktno, storeId.ToString(), out skt, out msginfo1);
+            if (skt == null)
+            {
+                return;
+            }
+            if (vipInfo.discType == 0)      //不设置会员优惠
+            {
+
+                return;
+            }
+            else if (vipInfo.discType == 2)         //会员优惠
+            {
+                foreach (var item in GoodsList)
+                {
+                    if ((skt.novip_sptype == "1") && (item.GoodsType == 1))
+                        continue;
+                    if (item.VipPrice != 0)
+                    {
+                        if (item.Price > item.VipPrice)
+                        {
+                            item.vipbill.DiscountMoneyOne = item.Price - item.VipPrice;
+                            item.vipbill.DiscountOne = item.Price - item.VipPrice;
+                            item.MemberDiscount = CommonUtils.RoundMoney((item.Price - item.VipPrice) * item.SaleCount);
+                        }
+                    }
+                }
+            }
+            else if (vipInfo.discType == 1)
+            {
+                List<VipDiscountBill> billList = VipDiscountBill_DBProc.GetVipDiscountBill(storeId, sktno, GoodsList, vipInfo, out msg);
+                ProcVipDiscount(storeId, GoodsList, billList, vipInfo,skt.novip_sptype);
+            }
+        }
+        /// <summary>
+        /// 应用会员打折优惠
+        /// </summary>
+        public static void ProcVipDiscount(int storeId, List<Goods> goodsList, List<VipDiscountBill> billList, VipCard vip,string novip_sptype)
+        {
+            if (goodsList.Count <= 0 || billList == null || vip == null || vip.discType == 0)
+            {
+                LogHelper.Info("", $"计算会员折扣！商品数量：{goodsList.Count} 会员优惠方式：{vip?.discType}");
+                return;
+            }
+            foreach (var goods in goodsList)
+            {
+                if ((novip_sptype == "1") && (goods.GoodsType == 1))
+                    continue;
+                foreach (var item in billList)
+                {
+                    if (goods.CrmInx == item.GoodsInx)
+                    {
+                        if (vip.discType == 1)
+                        {
+                            if (item.DiscountRate <= 0 || item.DiscountRate > 1)
+                            {
+                                LogHelper.Info("", @"计算会员折扣！单据折扣率异常：" + item.DiscountRate);
+                                continue;
+                            }
+                            goods.MemberDiscount = CommonUtils.RoundMoney((goods.SaleMoney - goods.FrontDiscount) * (1 - item.DiscountRate));
+                            item.DiscountMoneyOne = CommonUtils.RoundMoney(goods.MemberDiscount/goods.SaleCount);
+                            item.DiscountOne = CommonUtils.RoundMoney(goods.MemberDiscount / goods.SaleCount);
+                        }
+                        else
+                        {
+                            continue;
+                        }
+                        goods.vipbill = item;
+                    }
+                }
+            }
+        }
+    }
+}
