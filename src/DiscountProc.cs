@@ -32,7 +32,7 @@ namespace PromotionService.Proc
                     item.backdiscountbill = GetBackDiscountBilDBProc.GetBackDiscountBill(storeId, item.Id, item.DeptId);
                     if (item.backdiscountbill == null || item.backdiscountbill.BillId <= 0)
                     {
-                        return;
+                        continue;
                     }
                     BackDiscountProc.ProcessBackDiscount(storeId, item, dblMemberPrice);
                 }
@@ -40,10 +40,10 @@ namespace PromotionService.Proc
                 //单品优惠中限时单据
                 else if (item.DiscountType == (int)DiscoutMethodType.LimitDiscount)
                 {
-                    item.limitsalebill = GetLimitSaleBillDBProc.GetLimitSaleBill(storeId, item.Id);
+                    item.limitsalebill = GetLimitSaleBillDBProc.GetLimitSaleBill(item.Id, storeId);
                     if (item.limitsalebill == null)
                     {
-                        return;
+                        continue;
                     }
                     LimitSaleProc.ProcessLimitSale(storeId, vip, item, dblMemberPrice);
                 }

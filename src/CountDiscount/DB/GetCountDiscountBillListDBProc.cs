@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Text;
 
 using PromotionService.Data;
 using CommonService.Utils.Db;
@@ -25,6 +27,37 @@ namespace PromotionService.Proc.CountDiscount.DB
 
             try
             {
+                DateTime dt = DateTime.Now;
+                //时间转换为分钟
+                int iDtValue = dt.Hour * 60 + dt.Minute;
+                int nWeekDay = CommonService.Utils.Common.CommonUtils.DayOfWeek(dt);
+
+                StringBuilder sbSql = new StringBuilder();
+                sbSql.Append(" select JLBH,INX,SP_ID,ZXSL,ZDSL,CXHDLX,ZKLX,ZKL,ZKJ,JSZKL,OSZKL from GTSP_LF");
+                sbSql.Append(" where SP_ID =:SPID and FDBH=:FDBH");
+                sbSql.Append(" and CXRQ1<=:CXRQ and CXRQ2>=:CXRQ");
+                sbSql.Append(" and DAY_WEEK1<=:WEEK and DAY_WEEK2>= :WEEK");
+                sbSql.Append(" and SJ1<=:MINUTES and SJ2>=:MINUTES");
+                sbSql.Append(" order by ZXSL");
+                object objArray = new { SPID = spid, FDBH = storeId, CXRQ = dt, WEEK = nWeekDay, MINUTES = iDtValue };
+
+                DataTable dtResult = DbHelper.SelectAll(sbSql.ToString(), objArray);
+                foreach (DataRow row in dtResult.Rows)
+                {
+                    CountDiscountBill bill = new CountDiscountBill();
+                    bill.BillId = DbUtils.GetInt(row["JLBH"]);
+                    bill.Inx = DbUtils.GetInt(row["INX"]);
+                    bill.Spid = DbUtils.GetInt(row["SP_ID"]);
+                    bill.MinCount = DbUtils.GetDouble(row["ZXSL"]);
+                    bill.MaxCount = DbUtils.GetDouble(row["ZDSL"]);
+                    bill.DiscountMode = DbUtils.GetInt(row["CXHDLX"]);
+                    bill.DiscountType = DbUtils.GetInt(row["ZKLX"]);
+                    bill.DiscountRate = DbUtils.GetDouble(row["ZKL"]);
+                    bill.DiscountPrice = DbUtils.GetMoney(row["ZKJ"]);
+                    bill.OddDiscountRate = DbUtils.GetDouble(row["JSZKL"]);
+                    bill.EvenDiscountRate = DbUtils.GetDouble(row["OSZKL"]);
+                    billList.Add(bill);
+                }
             }
             catch(Exception e)
             {
@@ -44,8 +77,8 @@ namespace PromotionService.Proc.CountDiscount.DB
         /// <returns></returns>
         public static List<CountDiscountBill> GetCountDiscountBillList(int spid, string shopId, out string message)
         {
-            message = "";
-            List<CountDiscountBill> billList = new List<CountDiscountBill>();
+            List<CountDiscountBill> billList;
+            GetCountDiscountBillList(spid, DbUtils.GetInt(shopId), out billList, out message);
 
             return billList;
         }

@@ -15,7 +15,7 @@ namespace PromotionService.Proc.DMDiscount.DB
             DmBill bill = null;
             try
             {
-                DateTime dt = DateTime.MinValue;
+                DateTime dt = DateTime.Now;
                 StringBuilder builder = new StringBuilder();
                 object param = new object();
                 builder.Append(" select JLBH,INX,LSDJ,VIPZKGZ from GTSP_DM where SP_ID =:SPID and FDBH=:FDBH");

@@ -16,7 +16,7 @@ namespace PromotionService.Proc.LimitSaleDiscount.DB
             LimitSaleBill bill = null;
             try
             {
-                DateTime minValue = DateTime.MinValue;
+                DateTime minValue = DateTime.Now;
                 int minute = (minValue.Hour * 60) + minValue.Minute;
                 int week = CommonUtils.DayOfWeek(minValue);
                 StringBuilder builder = new StringBuilder();

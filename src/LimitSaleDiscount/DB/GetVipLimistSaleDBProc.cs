@@ -31,12 +31,16 @@ namespace PromotionService.Proc.LimitSaleDiscount.DB
                 {
                     builder.AppendLine(" and JYRQ = to_date(TO_CHAR(SYSDATE,'YYYY-MM-DD'),'YYYY-MM-DD') ");
                 }
+                DataTable table = DbHelper.SelectAll(builder.ToString(), new { });
+                saleCount_Day = table.Rows.Count > 0 ? DbUtils.GetDouble(table.Rows[0][0]) : 0.0;
                 builder.Length = 0;
                 builder.Append(string.Concat(new object[] { "select ", DbUtils.GetNvl("nvl(SUM(GMSL),0)"), " from HYXGJL_GMSL where XGDBH =", billId, " and SP_ID=", spid, " and HYID = ", vipId, " " }));
                 if (ConfigurationManager.AppSettings["EightPointFive"] == "Y")
                 {
                     builder.AppendLine(" and storeId=" + storeId);
                 }
+                table = DbHelper.SelectAll(builder.ToString(), new { });
+                saleCount_Activity = DbUtils.GetDouble(table.Rows[0][0]);
             }
             catch (Exception exception2)
             {

@@ -30,8 +30,8 @@ namespace PromotionService.Proc.LimitSaleDiscount.Proc
                         if (GetVipLimistSaleDBProc.GetVipLimistSale(goods.Id, vip.cardId, storeId, goods.limitsalebill.BillId, out num2, out num3, out str))
                         {
                             saleCount = Math.Min(saleCount, goods.limitsalebill.LimitCount - fDiscounted);
-                            saleCount = Math.Min(saleCount, (goods.limitsalebill.LimitCount_Day - goods.limitsalebill.SelledCount_Day) - fDiscounted);
-                            saleCount = Math.Min(saleCount, (goods.limitsalebill.LimitCount_Activity - goods.limitsalebill.SelledCount_Activity) - fDiscounted);
+                            saleCount = Math.Min(saleCount, (goods.limitsalebill.LimitCount_Day - num2) - fDiscounted);
+                            saleCount = Math.Min(saleCount, (goods.limitsalebill.LimitCount_Activity - num3) - fDiscounted);
                         }
                         else
                         {

@@ -8,7 +8,6 @@ using CommonService.CrmData;
 
 using CrmService.Deal;
 using CrmService.Data;
-using CommonService.LogContext;
 
 namespace PromotionService.Proc.VipDiscount.DB
 {
