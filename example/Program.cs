@@ -23,12 +23,13 @@ VipCard vip = null;
 var ticket = new List<Goods>();
 for (int i = 2; i < args.Length; i++)
 {
-    string[] f = args[i].StartsWith("vip=") ? args[i].Substring(4).Split(',') : args[i].Split(',');
-    if (args[i].StartsWith("vip=") && f.Length == 4 && int.TryParse(f[0], out int cardId) && int.TryParse(f[1], out int cardType) && int.TryParse(f[2], out int discType))
+    bool isVip = args[i].StartsWith("vip=");
+    string[] f = (isVip ? args[i].Substring(4) : args[i]).Split(',');
+    if (isVip && f.Length == 4 && int.TryParse(f[0], out int cardId) && int.TryParse(f[1], out int cardType) && int.TryParse(f[2], out int discType))
     {
         vip = new VipCard { cardId = cardId, cardTypeId = cardType, discType = discType, zkType = f[3] };
     }
-    else if (!args[i].StartsWith("vip=") && f.Length == 6 && int.TryParse(f[0], out int id) && int.TryParse(f[2], out int deptId)
+    else if (!isVip && f.Length == 6 && int.TryParse(f[0], out int id) && int.TryParse(f[2], out int deptId)
         && int.TryParse(f[3], out int price) && double.TryParse(f[4], out double count) && int.TryParse(f[5], out int type))
     {
         var goods = new Goods { Id = id, Code = f[1], DeptId = deptId, DeptCode = f[2], Price = price, SaleCount = count, SaleMoney = (int)(price * count), DiscountType = type, PromotionGoodsbj = "0" };

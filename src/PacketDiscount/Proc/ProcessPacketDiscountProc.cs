@@ -33,7 +33,8 @@ namespace PromotionService.Proc.PacketDiscount.Proc
                 }
 
                 //原价合计与打包价的差额按金额分摊，最后一个商品取余数
-                int total = packetGoods.Sum(g => CommonUtils.RoundMoney(g.Price * bill.GoodsCount[g.Id]));
+                List<int> amounts = packetGoods.Select(g => CommonUtils.RoundMoney(g.Price * bill.GoodsCount[g.Id])).ToList();
+                int total = amounts.Sum();
                 int discount = total - bill.Price;
                 int left = discount;
                 for (int i = 0; i < packetGoods.Count; i++)
@@ -44,7 +45,7 @@ namespace PromotionService.Proc.PacketDiscount.Proc
                     goods.DiscountBillId = bill.BillId;
                     if (i < packetGoods.Count - 1)
                     {
-                        goods.BackDiscount = CommonUtils.RoundMoney((double)discount * CommonUtils.RoundMoney(goods.Price * bill.GoodsCount[goods.Id]) / total);
+                        goods.BackDiscount = CommonUtils.RoundMoney((double)discount * amounts[i] / total);
                         left -= goods.BackDiscount;
                     }
                     else
