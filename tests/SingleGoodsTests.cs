@@ -86,13 +86,14 @@ namespace PromotionService.Tests
 
         [Theory]
         [InlineData(0, 150, 100, 150)]   // 系统优惠：促销件数取促销，其余取会员
-        [InlineData(1, 150, 0, 300)]    // 取最优：会员优惠更大
+        [InlineData(1, 150, 0, 300)]    // 取最优：会员优惠更大，柜台折扣不再保留
         [InlineData(2, 150, 100, 240)]  // 抹零：促销后再打会员折扣
         public void BestOfVipAndPromotion(int vipDiscountType, int vipOne, int back, int member)
         {
-            var goods = G(1, 1000, 2, 4);
-            goods.DiscountCount = 1;
-            goods.dmbill = new DmBill { BillId = 1, DiscountOne = 100, VipDiscountType = vipDiscountType };
+            // 柜台折扣每件100，限量1件
+            Exec($"insert into GTSP_ZK values (11,1,1,10,0,0.9,0,1,0,{vipDiscountType},0,1,{Valid})");
+            var goods = G(1, 1000, 2, 3);
+            DiscountProc.ProcessOneGoodsDiscount_Bar(1, new List<Goods> { goods }, null);
             goods.vipbill = new VipDiscountBill { DiscountOne = vipOne, DiscountRate = 0.9 };
             DiscountProc.ProcessDiscountByDiscount(1, goods);
             Assert.Equal(back, goods.BackDiscount);
