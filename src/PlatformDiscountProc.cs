@@ -178,7 +178,7 @@ namespace PromotionService.Proc
                                 goods.ClearDiscount(true);
                                 goods.DiscountBillList.Clear();
                                 goods.DecreasePreferential = 0;
-                                canSales = discountItem.canSales;
+                                canSales = canSales && discountItem.canSales;
 
                                 if (discountItem.ML < 0 && goods.PromotionGoodsbj == "0")
                                 {
@@ -226,7 +226,6 @@ namespace PromotionService.Proc
                                         {
                                             discountBill.CxdInx = "0";
                                         }
-                                        discountBill.Cxfaid = discountItem.cxfaid;
                                         if (string.IsNullOrEmpty(discountBill.Cxfaid)||discountBill.Cxfaid=="null")
                                         {
                                             discountBill.Cxfaid = "0";
@@ -277,7 +276,7 @@ namespace PromotionService.Proc
                 }
                 if (cxqueryResult.cxReqGoodGiftsList_YHC != null && cxqueryResult.cxReqGoodGiftsList_YHC.Count > 0)
                 {
-                    cxReqGoodGiftsList = new List<CxReqGoodGift>();
+                    cxReqGoodGiftsList = cxReqGoodGiftsList ?? new List<CxReqGoodGift>();
                     foreach (var item in cxqueryResult.cxReqGoodGiftsList_YHC)
                     {
                         foreach (var item_mx in item.GoodGiftsInfo_MX)
@@ -301,6 +300,8 @@ namespace PromotionService.Proc
             catch (Exception ex)
             {
                 LogHelper.Info("ProcessDiscount", "中台接口计算促销异常！" + orderNo, ex.Message, "");
+                canSales = false;
+                tips = "中台接口计算促销异常！";
             }
         }
     }

@@ -26,7 +26,7 @@ namespace PromotionService.Tests
         [Fact]
         public void BackDiscountRules()
         {
-            // 限量1件；ZKL为0不打折；BJ_CJ为0不取单
+            // 限量1件；ZKL为0按折扣金额；BJ_CJ为0不取单
             Exec($"insert into GTSP_ZK values (11,1,1,10,0,0.8,0,1,0,1,0,1,{Valid})",
                  $"insert into GTSP_ZK values (12,1,2,10,0,0,1.5,0,0,1,0,1,{Valid})",
                  $"insert into GTSP_ZK values (13,1,3,10,0,0.5,0,0,0,1,0,0,{Valid})");
@@ -38,7 +38,7 @@ namespace PromotionService.Tests
             BackDiscountProc.ProcessOneGoodsBackDiscount_GZ(1, noPrefer, 0);
             Assert.Equal(1, limited.DiscountCount);
             Assert.Equal(200, limited.BackDiscount);
-            Assert.Equal(0, zeroRate.BackDiscount);
+            Assert.Equal(150, zeroRate.BackDiscount);
             Assert.Null(noPrefer.backdiscountbill);
             Assert.Equal(0, noPrefer.DiscountType);
         }

@@ -47,13 +47,19 @@ namespace PromotionService.Tests
         [Fact]
         public void CountDiscountByNthPieceSplitsLines()
         {
-            // 第1件9折，第2件起8折
+            // 第1件9折，第2件起8折；商品6从第5件起才打折，买2件不变
             Exec($"insert into GTSP_LF values (41,1,5,1,1,1,1,0,0.9,0,0,0,{Valid})",
-                 $"insert into GTSP_LF values (41,2,5,1,2,99,1,0,0.8,0,0,0,{Valid})");
-            var ticket = new List<Goods> { CountGoods(3) };
+                 $"insert into GTSP_LF values (41,2,5,1,2,99,1,0,0.8,0,0,0,{Valid})",
+                 $"insert into GTSP_LF values (42,1,6,1,5,99,1,0,0.5,0,0,0,{Valid})");
+            var other = G(6, 1000, 2, (int)CXLX.量贩);
+            GetCountDiscountBillListDBProc.GetCountDiscountBillList(6, 1, out var bills, out _);
+            other.countdiscountbillList = bills;
+            var ticket = new List<Goods> { CountGoods(3), other };
             CountDiscountProc.ProcessCountDiscount(ticket, 1);
-            Assert.Equal(new[] { 1.0, 2.0 }, ticket.Select(g => g.SaleCount));
-            Assert.Equal(new[] { 100, 200 }, ticket.Select(g => g.countdiscountbill.DiscountOne));
+            Assert.Equal(new[] { 6, 5, 5 }, ticket.Select(g => g.Id));
+            Assert.Equal(new[] { 2.0, 1.0, 2.0 }, ticket.Select(g => g.SaleCount));
+            Assert.Null(ticket[0].countdiscountbill);
+            Assert.Equal(new[] { 100, 200 }, ticket.Skip(1).Select(g => g.countdiscountbill.DiscountOne));
         }
 
         [Fact]

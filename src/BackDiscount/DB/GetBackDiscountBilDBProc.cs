@@ -60,7 +60,7 @@ namespace PromotionService.Proc.BackDiscount.DB
                         backDiscountBill.DiscountedCount = 0;
                         backDiscountBill.VipDiscountType = DbUtils.GetInt(dtResult.Rows[0]["VIPZKGZ"]);
 
-                        if (backDiscountBill.DiscountRate == 0)
+                        if (backDiscountBill.DiscountRate == 0 && backDiscountBill.DiscountMoney == 0)
                         {
                             backDiscountBill.DiscountRate = 1;
                         }

@@ -85,6 +85,7 @@ namespace PromotionService.Proc.CountDiscount.Proc
                         {
                             for (int Quantity = m_DayCountDiscountNum; Quantity <= Math.Floor(goodInfo.SaleCount) + (m_DayCountDiscountNum - 1); Quantity++)
                             {
+                                bIN = false;
                                 for (int k = 0; k <= goodInfo.countdiscountbillList.Count - 1; k++)
                                 {
                                     if (Quantity >= goodInfo.countdiscountbillList[k].MinCount
@@ -139,7 +140,7 @@ namespace PromotionService.Proc.CountDiscount.Proc
                         }
                     }
 
-                    if (bIN)
+                    if (countDiscountGoodList.Count > 0)
                     {
                         //循环移除形成折扣的
                         for (int j = goodList.Count - 1; j >= 0; j--)
@@ -164,7 +165,7 @@ namespace PromotionService.Proc.CountDiscount.Proc
                         //重新计算
                         for (int j = 0; j <= goodList.Count - 1; j++)
                         {
-                            if(goodList[j].DiscountType != (int)CXLX.量贩)
+                            if(goodList[j].DiscountType != (int)CXLX.量贩 || goodList[j].Id != countDiscount[i].SPID)
                             {
                                 continue;
                             }
@@ -279,7 +280,7 @@ namespace PromotionService.Proc.CountDiscount.Proc
                     //重新计算
                     for (int j = 0; j <= goodList.Count - 1; j++)
                     {
-                        if (goodList[j].DiscountType != (int)CXLX.量贩)
+                        if (goodList[j].DiscountType != (int)CXLX.量贩 || goodList[j].Id != countDiscount[i].SPID)
                         {
                             continue;
                         }

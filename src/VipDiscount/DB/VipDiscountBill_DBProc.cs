@@ -25,7 +25,7 @@ namespace PromotionService.Proc.VipDiscount.DB
             BaseService.Common.SKTProc.GetSKTInfo(sktno, "", out skt, out info1);
             if (skt == null)
             {
-                info1 = ErrorMsg.E2001("没有查到款台配置");
+                msg = ErrorMsg.E2001("没有查到款台配置").msg;
                 return billList;
             }
             try

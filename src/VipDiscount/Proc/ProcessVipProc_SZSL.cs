@@ -54,6 +54,8 @@ namespace PromotionService.Proc.VipDiscount.Proc
             else if (vipInfo.discType == 1)
             {
                 List<VipDiscountBill> billList = VipDiscountBill_DBProc.GetVipDiscountBill(storeId, sktno, GoodsList, vipInfo, out msg);
+                if (!string.IsNullOrEmpty(msg))
+                    LogHelper.Info("ProcessVip", "获取会员折扣单据出错！" + msg);
                 ProcVipDiscount(storeId, GoodsList, billList, vipInfo,skt.novip_sptype);
             }
         }
