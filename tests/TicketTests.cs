@@ -12,10 +12,10 @@ namespace PromotionService.Tests
 {
     public class TicketTests : TestDb
     {
-        private static Goods CountGoods(double count)
+        private static Goods CountGoods(double count, int id = 5)
         {
-            var goods = G(5, 1000, count, (int)CXLX.量贩);
-            Assert.True(GetCountDiscountBillListDBProc.GetCountDiscountBillList(5, 1, out var bills, out var msg), msg);
+            var goods = G(id, 1000, count, (int)CXLX.量贩);
+            Assert.True(GetCountDiscountBillListDBProc.GetCountDiscountBillList(id, 1, out var bills, out var msg), msg);
             goods.countdiscountbillList = bills;
             return goods;
         }
@@ -51,10 +51,7 @@ namespace PromotionService.Tests
             Exec($"insert into GTSP_LF values (41,1,5,1,1,1,1,0,0.9,0,0,0,{Valid})",
                  $"insert into GTSP_LF values (41,2,5,1,2,99,1,0,0.8,0,0,0,{Valid})",
                  $"insert into GTSP_LF values (42,1,6,1,5,99,1,0,0.5,0,0,0,{Valid})");
-            var other = G(6, 1000, 2, (int)CXLX.量贩);
-            GetCountDiscountBillListDBProc.GetCountDiscountBillList(6, 1, out var bills, out _);
-            other.countdiscountbillList = bills;
-            var ticket = new List<Goods> { CountGoods(3), other };
+            var ticket = new List<Goods> { CountGoods(3), CountGoods(2, 6) };
             CountDiscountProc.ProcessCountDiscount(ticket, 1);
             Assert.Equal(new[] { 6, 5, 5 }, ticket.Select(g => g.Id));
             Assert.Equal(new[] { 2.0, 1.0, 2.0 }, ticket.Select(g => g.SaleCount));
