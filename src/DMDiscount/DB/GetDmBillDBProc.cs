@@ -5,7 +5,6 @@ namespace PromotionService.Proc.DMDiscount.DB
     using CommonService.Utils.Db;
     using System;
     using System.Data;
-    using System.Runtime.CompilerServices;
     using System.Text;
 
     public class GetDmBillDBProc

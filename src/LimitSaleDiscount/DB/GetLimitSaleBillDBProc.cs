@@ -6,7 +6,6 @@ namespace PromotionService.Proc.LimitSaleDiscount.DB
     using CommonService.Utils.Db;
     using System;
     using System.Data;
-    using System.Runtime.CompilerServices;
     using System.Text;
 
     public class GetLimitSaleBillDBProc

@@ -4,7 +4,6 @@ namespace PromotionService.Proc.LimitSaleDiscount.DB
     using System;
     using System.Configuration;
     using System.Data;
-    using System.Runtime.CompilerServices;
     using System.Text;
 
     public class GetVipLimistSaleDBProc

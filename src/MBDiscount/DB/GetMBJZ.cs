@@ -7,7 +7,6 @@ namespace PromotionService.Proc.MBDiscount.DB
     using System;
     using System.Collections.Generic;
     using System.Data;
-    using System.Runtime.CompilerServices;
     using System.Text;
 
     public class GetMBJZ

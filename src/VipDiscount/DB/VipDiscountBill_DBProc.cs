@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
-using System.Data.Sql;
 
 using CommonService.PubData;
 using CommonService.CrmData;
