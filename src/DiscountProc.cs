@@ -22,7 +22,7 @@ namespace PromotionService.Proc
         /// <param name="vip">会员信息</param>
         public static void ProcessOneGoodsDiscount_Bar(int storeId, List<Goods> goodsList, VipCard vip)
         {
-            double dblMemberPrice = 0;
+            double dblDiscounted = 0;
             foreach (var item in goodsList)
             {
                 //单品优惠中返利单据
@@ -34,7 +34,7 @@ namespace PromotionService.Proc
                     {
                         continue;
                     }
-                    BackDiscountProc.ProcessBackDiscount(storeId, item, dblMemberPrice);
+                    BackDiscountProc.ProcessBackDiscount(storeId, item, dblDiscounted);
                 }
 
                 //单品优惠中限时单据
@@ -45,7 +45,7 @@ namespace PromotionService.Proc
                     {
                         continue;
                     }
-                    LimitSaleProc.ProcessLimitSale(storeId, vip, item, dblMemberPrice);
+                    LimitSaleProc.ProcessLimitSale(storeId, vip, item, dblDiscounted);
                 }
 
                 else if (item.DiscountType == (int)DiscoutMethodType.GroupBuyDiscount)

@@ -12,7 +12,7 @@ namespace PromotionService.Proc.CountDiscount.Proc
     {
         public static bool ProcessCountDiscount(List<Goods> goodList, int storeId)
         {
-            int m_DayCountDiscountNum = 1;
+            int iDayCountDiscountNum = 1;
 
             bool bIN = false;
             bool bContain = false;
@@ -71,7 +71,7 @@ namespace PromotionService.Proc.CountDiscount.Proc
                     List<Goods> countDiscountGoodList = new List<Goods>();
 
                     //定义this天第iDayCountDiscountNum个元素 this处理完赋值为1，重新开始计算
-                    m_DayCountDiscountNum = 1;
+                    iDayCountDiscountNum = 1;
 
                     for (int j = 0; j <= goodList.Count - 1; j++)
                     {
@@ -83,7 +83,7 @@ namespace PromotionService.Proc.CountDiscount.Proc
 
                         if (countDiscount[i].SPID == goodInfo.Id)
                         {
-                            for (int Quantity = m_DayCountDiscountNum; Quantity <= Math.Floor(goodInfo.SaleCount) + (m_DayCountDiscountNum - 1); Quantity++)
+                            for (int Quantity = iDayCountDiscountNum; Quantity <= Math.Floor(goodInfo.SaleCount) + (iDayCountDiscountNum - 1); Quantity++)
                             {
                                 bIN = false;
                                 for (int k = 0; k <= goodInfo.countdiscountbillList.Count - 1; k++)
@@ -136,7 +136,7 @@ namespace PromotionService.Proc.CountDiscount.Proc
                                     LogHelper.Info("ProcessCountDiscount", "定义量贩规则不完整");
                                 }
                             }
-                            m_DayCountDiscountNum = (int)(m_DayCountDiscountNum + Math.Floor(goodInfo.SaleCount));
+                            iDayCountDiscountNum = (int)(iDayCountDiscountNum + Math.Floor(goodInfo.SaleCount));
                         }
                     }
 
@@ -295,7 +295,7 @@ namespace PromotionService.Proc.CountDiscount.Proc
 
         public static bool ProcessCountDiscountItem(Goods good)
         {
-            bool bP = false;
+            bool bProcessed = false;
             if (good.SaleMoney > 0)
             {
                 //商品单品计算
@@ -321,9 +321,9 @@ namespace PromotionService.Proc.CountDiscount.Proc
 
                 good.DiscountCount = good.SaleCount;
 
-                bP = true;
+                bProcessed = true;
             }
-            return bP;
+            return bProcessed;
         }
 
     }

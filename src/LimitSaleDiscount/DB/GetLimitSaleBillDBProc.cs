@@ -15,9 +15,9 @@ namespace PromotionService.Proc.LimitSaleDiscount.DB
             LimitSaleBill bill = null;
             try
             {
-                DateTime minValue = DateTime.Now;
-                int minute = (minValue.Hour * 60) + minValue.Minute;
-                int week = CommonUtils.DayOfWeek(minValue);
+                DateTime now = DateTime.Now;
+                int minute = (now.Hour * 60) + now.Minute;
+                int week = CommonUtils.DayOfWeek(now);
                 StringBuilder builder = new StringBuilder();
                 object param = new object();
                 builder.Append("select GKLX,XGLX,XGLSDJ,XGSL,RXGSL,ZXGSL,JLBH from GTSP_XG");
@@ -26,7 +26,7 @@ namespace PromotionService.Proc.LimitSaleDiscount.DB
                 builder.AppendLine(" and DAY_WEEK1<=:WEEK and DAY_WEEK2>= :WEEK");
                 builder.AppendLine(" and SJ1<=:MINUTES and SJ2>=:MINUTES");
                 builder.Append(" order by INX");
-                param = new { SPID = spid, CXRQ = minValue, WEEK = week, MINUTES = minute };
+                param = new { SPID = spid, CXRQ = now, WEEK = week, MINUTES = minute };
                 DataTable table = DbHelper.SelectAll(builder.ToString(), param);
                 if ((table != null) && (table.Rows.Count > 0))
                 {

@@ -41,9 +41,9 @@ namespace PromotionService.Proc.LimitSaleDiscount.DB
                 table = DbHelper.SelectAll(builder.ToString(), new { });
                 saleCount_Activity = DbUtils.GetDouble(table.Rows[0][0]);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                msg = "网络连接中断！" + exception2.Message;
+                msg = "网络连接中断！" + exception.Message;
                 return false;
             }
             return true;

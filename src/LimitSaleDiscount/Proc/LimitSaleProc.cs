@@ -24,14 +24,14 @@ namespace PromotionService.Proc.LimitSaleDiscount.Proc
                     }
                     else if (goods.limitsalebill.CustomerType == 1)
                     {
-                        double num2;
-                        double num3;
-                        string str;
-                        if (GetVipLimistSaleDBProc.GetVipLimistSale(goods.Id, vip.cardId, storeId, goods.limitsalebill.BillId, out num2, out num3, out str))
+                        double vipSaleCount_Day;
+                        double vipSaleCount_Activity;
+                        string msg;
+                        if (GetVipLimistSaleDBProc.GetVipLimistSale(goods.Id, vip.cardId, storeId, goods.limitsalebill.BillId, out vipSaleCount_Day, out vipSaleCount_Activity, out msg))
                         {
                             saleCount = Math.Min(saleCount, goods.limitsalebill.LimitCount - fDiscounted);
-                            saleCount = Math.Min(saleCount, (goods.limitsalebill.LimitCount_Day - num2) - fDiscounted);
-                            saleCount = Math.Min(saleCount, (goods.limitsalebill.LimitCount_Activity - num3) - fDiscounted);
+                            saleCount = Math.Min(saleCount, (goods.limitsalebill.LimitCount_Day - vipSaleCount_Day) - fDiscounted);
+                            saleCount = Math.Min(saleCount, (goods.limitsalebill.LimitCount_Activity - vipSaleCount_Activity) - fDiscounted);
                         }
                         else
                         {

@@ -22,11 +22,11 @@ namespace PromotionService.Proc.MBDiscount.Proc
                     goods = new Goods();
                     goods = (Goods)goodsList[i];
                     int amount = 0;
-                    foreach (Goods goods3 in goodsList)
+                    foreach (Goods item in goodsList)
                     {
-                        if (goods.Id == goods3.Id)
+                        if (goods.Id == item.Id)
                         {
-                            amount += goods3.SaleMoney;
+                            amount += item.SaleMoney;
                         }
                     }
                     iMBJZID = -1;
@@ -78,20 +78,20 @@ namespace PromotionService.Proc.MBDiscount.Proc
         private static void AddMbJzZKD(int ZKDBH, int GZXS, int GZZK, int count, List<TMbJzD> FMBJZFAList)
         {
             int index = 0;
-            int num3;
+            int j;
             TMbJzD tmbJzd;
             for (index = 0; index <= (FMBJZFAList.Count - 1); index++)
             {
                 tmbJzd = FMBJZFAList[index];
                 if (tmbJzd.IZKDBH == ZKDBH)
                 {
-                    for (num3 = 0; num3 <= (tmbJzd.IGZCount - 1); num3++)
+                    for (j = 0; j <= (tmbJzd.IGZCount - 1); j++)
                     {
-                        if (tmbJzd.mGZ_XS_Array[num3] == GZXS)
+                        if (tmbJzd.mGZ_XS_Array[j] == GZXS)
                         {
-                            if (tmbJzd.mGZ_ZK_Array[num3] < GZZK)
+                            if (tmbJzd.mGZ_ZK_Array[j] < GZZK)
                             {
-                                tmbJzd.mGZ_ZK_Array[num3] = GZZK;
+                                tmbJzd.mGZ_ZK_Array[j] = GZZK;
                             }
                             return;
                         }
@@ -168,18 +168,18 @@ namespace PromotionService.Proc.MBDiscount.Proc
                     MbJzD.MTotalBase = MbJzD.MTotalBase + ((goods.SaleMoney - goods.Discount) - goods.PreferentialMoney);
                 }
                 MbJzD.MTotalMbZK = 0;
-                int num3 = MbJzD.MTotalBase;
+                int mLeftBase = MbJzD.MTotalBase;
                 for (int j = 0; j <= (MbJzD.IGZCount - 1); j++)
                 {
-                    if (num3 >= MbJzD.MMBJZQD)
+                    if (mLeftBase >= MbJzD.MMBJZQD)
                     {
-                        MbJzD.MTotalMbZK += (num3 / MbJzD.mGZ_XS_Array[j]) * MbJzD.mGZ_ZK_Array[j];
+                        MbJzD.MTotalMbZK += (mLeftBase / MbJzD.mGZ_XS_Array[j]) * MbJzD.mGZ_ZK_Array[j];
                         if (MbJzD.MTotalMbZK > MbJzD.MMBJZXE)
                         {
                             MbJzD.MTotalMbZK = MbJzD.MMBJZXE;
                             return;
                         }
-                        num3 %= MbJzD.mGZ_XS_Array[j];
+                        mLeftBase %= MbJzD.mGZ_XS_Array[j];
                     }
                 }
             }
@@ -194,18 +194,18 @@ namespace PromotionService.Proc.MBDiscount.Proc
                 {
                     int index = MbJzD.SpIDArray[i];
                     Goods goods = Ticket[index];
-                    float num3 = ((float)MbJzD.MTotalMbZK) / ((float)MbJzD.MTotalBase);
-                    int decreaseDiscount = (int)(num3 * ((goods.SaleMoney - goods.Discount) - goods.PreferentialMoney));
+                    float zkRate = ((float)MbJzD.MTotalMbZK) / ((float)MbJzD.MTotalBase);
+                    int decreaseDiscount = (int)(zkRate * ((goods.SaleMoney - goods.Discount) - goods.PreferentialMoney));
                     goods.DecreaseDiscount = decreaseDiscount;
                     LogHelper.Info("SpItem.Code=" + goods.Code + " SpItem.SaleMoney=" + goods.SaleMoney + " SpItem.Discount=" + goods.Discount + " SpItem.DecreaseDiscount=" + goods.DecreaseDiscount, "");
                     Ticket[index].DecreaseDiscount = decreaseDiscount;
                     mLeftZK -= goods.DecreaseDiscount;
                     LogHelper.Info(string.Concat(new object[] { "MbJzD.MTotalMbZK=", MbJzD.MTotalMbZK, " MbJzD.MTotalBase=", MbJzD.MTotalBase, " mLeftZK=", mLeftZK, " Ticket[sp_idx].DecreaseDiscount=", Ticket[index].DecreaseDiscount }), "");
                 }
-                int num5 = MbJzD.SpIDArray[MbJzD.ISPCount - 1];
-                Goods goods2 = (Goods)Ticket[num5];
-                goods2.DecreaseDiscount = mLeftZK;
-                Ticket[num5].DecreaseDiscount = mLeftZK;
+                int lastIndex = MbJzD.SpIDArray[MbJzD.ISPCount - 1];
+                Goods lastGoods = (Goods)Ticket[lastIndex];
+                lastGoods.DecreaseDiscount = mLeftZK;
+                Ticket[lastIndex].DecreaseDiscount = mLeftZK;
             }
         }
 

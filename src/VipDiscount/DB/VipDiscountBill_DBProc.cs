@@ -19,8 +19,8 @@ namespace PromotionService.Proc.VipDiscount.DB
             List<VipDiscountBill> billList = null;
             msg = "";
             SKT skt;
-            MsgInfo info1;
-            BaseService.Common.SKTProc.GetSKTInfo(sktno, "", out skt, out info1);
+            MsgInfo msgInfo;
+            BaseService.Common.SKTProc.GetSKTInfo(sktno, "", out skt, out msgInfo);
             if (skt == null)
             {
                 msg = ErrorMsg.E2001("没有查到款台配置").msg;

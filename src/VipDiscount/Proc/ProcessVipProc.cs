@@ -21,9 +21,9 @@ namespace PromotionService.Proc.VipDiscount.Proc
             if (vipInfo == null || vipInfo.cardId <= 0)
                 return;
             string msg = "";
-            MsgInfo msginfo1 = null;
+            MsgInfo msgInfo = null;
             CommonService.PubData.SKT skt;
-            BaseService.Common.SKTProc.GetSKTInfo(sktno, storeId.ToString(), out skt, out msginfo1);
+            BaseService.Common.SKTProc.GetSKTInfo(sktno, storeId.ToString(), out skt, out msgInfo);
             if (skt == null)
             {
                 return;

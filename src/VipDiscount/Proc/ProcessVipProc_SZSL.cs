@@ -23,8 +23,8 @@ namespace PromotionService.Proc.VipDiscount.Proc
 
             string msg = "";
             SKT skt;
-            MsgInfo msginfo1;
-            BaseService.Common.SKTProc.GetSKTInfo(sktno, storeId.ToString(), out skt, out msginfo1);
+            MsgInfo msgInfo;
+            BaseService.Common.SKTProc.GetSKTInfo(sktno, storeId.ToString(), out skt, out msgInfo);
             if (skt == null)
             {
                 return;
