@@ -123,7 +123,6 @@ namespace PromotionService.Proc
                 else
                 {
                     item.BackDiscount = 0;
-                    item.MemberDiscount = item.vipbill.DiscountOne;
                     item.MemberDiscount = CommonUtils.RoundMoney((item.vipbill.DiscountOne * (item.SaleCount )));
                 }
 

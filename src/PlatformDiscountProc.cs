@@ -249,7 +249,6 @@ namespace PromotionService.Proc
                 if (cxqueryResult.CXYSD_JZRQInfo != null &&
                     cxqueryResult.CXYSD_JZRQInfo.CXYSD_JZRQInfoList != null)
                 {
-                    CXYSD_JZRQInfoList = new List<CXYSD_JZRQItem>();
                     CXYSD_JZRQInfoList = cxqueryResult.CXYSD_JZRQInfo.CXYSD_JZRQInfoList;
                 }
 
@@ -257,21 +256,18 @@ namespace PromotionService.Proc
                 if (cxqueryResult.CXYSDExtInfoList != null &&
                     cxqueryResult.CXYSDExtInfoList.Count > 0)
                 {
-                    CXYSDExtInfoList = new List<CXYSDExtInfo>();
                     CXYSDExtInfoList = cxqueryResult.CXYSDExtInfoList;
                 }
 
                 //GoodBuy
                 if (cxqueryResult.goodBuyInfoList != null && cxqueryResult.goodBuyInfoList.Count > 0)
                 {
-                    goodBuyInfoList = new List<GoodBuyInfo>();
                     goodBuyInfoList = cxqueryResult.goodBuyInfoList;
                 }
 
                 //赠品
                 if (cxqueryResult.cxReqGoodGiftsList != null && cxqueryResult.cxReqGoodGiftsList.Count > 0)
                 {
-                    cxReqGoodGiftsList = new List<CxReqGoodGift>();
                     cxReqGoodGiftsList = cxqueryResult.cxReqGoodGiftsList;
                 }
                 if (cxqueryResult.cxReqGoodGiftsList_YHC != null && cxqueryResult.cxReqGoodGiftsList_YHC.Count > 0)

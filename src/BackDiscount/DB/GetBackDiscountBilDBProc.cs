@@ -31,7 +31,6 @@ namespace PromotionService.Proc.BackDiscount.DB
                 int nWeekDay = (int)CommonUtils.DayOfWeek(dt);
 
                 StringBuilder sbSql = new StringBuilder();
-                object objArray = new object();
 
                 sbSql.Append(" select JLBH,INX,ZKJD,ZKL,ZKJE,ZKXL,YZKSL,VIPZKGZ,REFNO,BJ_CJ from GTSP_ZK");
                 sbSql.Append(" where SP_ID =:SPID and DEPTID=:DEPTID");
@@ -39,7 +38,7 @@ namespace PromotionService.Proc.BackDiscount.DB
                 sbSql.AppendLine(" and DAY_WEEK1<=:WEEK and DAY_WEEK2>= :WEEK");
                 sbSql.AppendLine(" and SJ1<=:MINUTES and SJ2>=:MINUTES");
                 sbSql.Append(" order by INX");
-                objArray = new { SPID = spid, DEPTID = deptId, CXRQ = dt, WEEK = nWeekDay, MINUTES = iDtValue };
+                object objArray = new { SPID = spid, DEPTID = deptId, CXRQ = dt, WEEK = nWeekDay, MINUTES = iDtValue };
 
                 DataTable dtResult = DbHelper.SelectAll(sbSql.ToString(), objArray);
 

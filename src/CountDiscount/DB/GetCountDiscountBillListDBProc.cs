@@ -61,7 +61,7 @@ namespace PromotionService.Proc.CountDiscount.DB
             }
             catch(Exception e)
             {
-                message = "获取量贩商品折扣出错 " + e.Message.ToString();
+                message = "获取量贩商品折扣出错 " + e.Message;
                 return false;
             }
 

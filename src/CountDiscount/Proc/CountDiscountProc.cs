@@ -20,7 +20,7 @@ namespace PromotionService.Proc.CountDiscount.Proc
 
             List<CountDiscountSP> countDiscount = new List<CountDiscountSP>();
 
-            CountDiscountSP countDiscountSP = new CountDiscountSP();
+            CountDiscountSP countDiscountSP;
 
             //计算每个商品销售数量
             for (int i = 0; i <= goodList.Count - 1; i++)
@@ -156,11 +156,9 @@ namespace PromotionService.Proc.CountDiscount.Proc
                             
                         }
                         //将量贩形成后的插入正常的商品记录后
-                        Goods good = new Goods();
                         for (int j = 0; j <= countDiscountGoodList.Count - 1; j++)
                         {
-                            good = countDiscountGoodList[j];
-                            goodList.Add(good);
+                            goodList.Add(countDiscountGoodList[j]);
                         }
                         //重新计算
                         for (int j = 0; j <= goodList.Count - 1; j++)

@@ -16,12 +16,11 @@ namespace PromotionService.Proc.DMDiscount.DB
             {
                 DateTime dt = DateTime.Now;
                 StringBuilder builder = new StringBuilder();
-                object param = new object();
                 builder.Append(" select JLBH,INX,LSDJ,VIPZKGZ from GTSP_DM where SP_ID =:SPID and FDBH=:FDBH");
                 builder.Append(" and CXRQ1<=:CXRQ and CXRQ2>=:CXRQ");
                 builder.Append(" and BJ_CJ = 1 ");
                 builder.Append(" order by INX");
-                param = new { SPID = spid, FDBH = storeId, CXRQ = dt };
+                object param = new { SPID = spid, FDBH = storeId, CXRQ = dt };
                 DataTable table = DbHelper.SelectAll(builder.ToString(), param);
                 if ((table != null) && (table.Rows.Count > 0))
                 {

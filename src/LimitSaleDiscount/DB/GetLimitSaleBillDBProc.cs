@@ -19,14 +19,13 @@ namespace PromotionService.Proc.LimitSaleDiscount.DB
                 int minute = (now.Hour * 60) + now.Minute;
                 int week = CommonUtils.DayOfWeek(now);
                 StringBuilder builder = new StringBuilder();
-                object param = new object();
                 builder.Append("select GKLX,XGLX,XGLSDJ,XGSL,RXGSL,ZXGSL,JLBH from GTSP_XG");
                 builder.Append(" where SP_ID =:SPID");
                 builder.Append(" and CXRQ1<=:CXRQ and CXRQ2>=:CXRQ");
                 builder.AppendLine(" and DAY_WEEK1<=:WEEK and DAY_WEEK2>= :WEEK");
                 builder.AppendLine(" and SJ1<=:MINUTES and SJ2>=:MINUTES");
                 builder.Append(" order by INX");
-                param = new { SPID = spid, CXRQ = now, WEEK = week, MINUTES = minute };
+                object param = new { SPID = spid, CXRQ = now, WEEK = week, MINUTES = minute };
                 DataTable table = DbHelper.SelectAll(builder.ToString(), param);
                 if ((table != null) && (table.Rows.Count > 0))
                 {

@@ -16,7 +16,6 @@ namespace PromotionService.Proc.LimitSaleDiscount.DB
             try
             {
                 StringBuilder builder = new StringBuilder();
-                builder.Length = 0;
                 builder.AppendLine(string.Concat(new object[] { "select GMSL from HYXGJL_GMSL where XGDBH =", billId, " and SP_ID=", spid, " and HYID = ", vipId, " " }));
                 if (ConfigurationManager.AppSettings["EightPointFive"] == "Y")
                 {

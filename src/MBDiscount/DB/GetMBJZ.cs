@@ -18,11 +18,10 @@ namespace PromotionService.Proc.MBDiscount.DB
             try
             {
                 StringBuilder builder = new StringBuilder();
-                object param = new object();
                 builder.Append(" select MBJZMC,MBJZXE,XSJE,ZKJE,JZQDJE FROM CXMBJZFA A,CXMBJZFAITEM B ");
                 builder.Append(" WHERE A.MBJZID=B.MBJZID AND A.MBJZID = :MBJZID ");
                 builder.Append(" order by XSJE desc ");
-                param = new { MBJZID = iMBJZID };
+                object param = new { MBJZID = iMBJZID };
                 DataTable table = DbHelper.SelectAll(builder.ToString(), param);
                 if ((table != null) && (table.Rows.Count > 0))
                 {
@@ -58,7 +57,6 @@ namespace PromotionService.Proc.MBDiscount.DB
                 int minute = (now.Hour * 60) + now.Minute;
                 int week = CommonUtils.DayOfWeek(now);
                 StringBuilder builder = new StringBuilder();
-                object param = new object();
                 builder.Append(" select MBJZID,BJ_CJ,REFNO,INX,JLBH from GTSP_MJ ");
                 builder.Append(" where SP_ID =:SPID ");
                 builder.Append(" and CXRQ1<=:CXRQ and CXRQ2>=:CXRQ");
@@ -66,7 +64,7 @@ namespace PromotionService.Proc.MBDiscount.DB
                 builder.Append(" and SJ1<=:MINUTES and SJ2>=:MINUTES");
                 builder.Append(" and STATUS=:STATUS");
                 builder.Append(" order by INX");
-                param = new { SPID = spid, CXRQ = now, WEEK = week, MINUTES = minute, STATUS = 2 };
+                object param = new { SPID = spid, CXRQ = now, WEEK = week, MINUTES = minute, STATUS = 2 };
                 DataTable table = DbHelper.SelectAll(builder.ToString(), param);
                 if ((table != null) && (table.Rows.Count > 0))
                 {

@@ -19,8 +19,7 @@ namespace PromotionService.Proc.MBDiscount.Proc
             {
                 for (int i = 0; i <= (goodsList.Count - 1); i++)
                 {
-                    goods = new Goods();
-                    goods = (Goods)goodsList[i];
+                    goods = goodsList[i];
                     int amount = 0;
                     foreach (Goods item in goodsList)
                     {
@@ -113,7 +112,7 @@ namespace PromotionService.Proc.MBDiscount.Proc
                 tmbJzd.SpIDArray = new int[count];
                 tmbJzd.ISPCount = 0;
                 tmbJzd.IGZCount = 0;
-                tmbJzd.MMBJZXE = 0x7fffffff;
+                tmbJzd.MMBJZXE = int.MaxValue;
                 tmbJzd.IZKDBH = ZKDBH;
                 tmbJzd.mGZ_ZK_Array[0] = GZZK;
                 tmbJzd.mGZ_XS_Array[0] = GZXS;
@@ -163,7 +162,7 @@ namespace PromotionService.Proc.MBDiscount.Proc
                 for (int i = 0; i <= (MbJzD.ISPCount - 1); i++)
                 {
                     int index = MbJzD.SpIDArray[i];
-                    Goods goods = (Goods)Ticket[index];
+                    Goods goods = Ticket[index];
                     goods.DecreaseDiscount = 0;
                     MbJzD.MTotalBase = MbJzD.MTotalBase + ((goods.SaleMoney - goods.Discount) - goods.PreferentialMoney);
                 }
@@ -194,7 +193,7 @@ namespace PromotionService.Proc.MBDiscount.Proc
                 {
                     int index = MbJzD.SpIDArray[i];
                     Goods goods = Ticket[index];
-                    float zkRate = ((float)MbJzD.MTotalMbZK) / ((float)MbJzD.MTotalBase);
+                    float zkRate = (float)MbJzD.MTotalMbZK / MbJzD.MTotalBase;
                     int decreaseDiscount = (int)(zkRate * ((goods.SaleMoney - goods.Discount) - goods.PreferentialMoney));
                     goods.DecreaseDiscount = decreaseDiscount;
                     LogHelper.Info("SpItem.Code=" + goods.Code + " SpItem.SaleMoney=" + goods.SaleMoney + " SpItem.Discount=" + goods.Discount + " SpItem.DecreaseDiscount=" + goods.DecreaseDiscount, "");
@@ -203,8 +202,6 @@ namespace PromotionService.Proc.MBDiscount.Proc
                     LogHelper.Info(string.Concat(new object[] { "MbJzD.MTotalMbZK=", MbJzD.MTotalMbZK, " MbJzD.MTotalBase=", MbJzD.MTotalBase, " mLeftZK=", mLeftZK, " Ticket[sp_idx].DecreaseDiscount=", Ticket[index].DecreaseDiscount }), "");
                 }
                 int lastIndex = MbJzD.SpIDArray[MbJzD.ISPCount - 1];
-                Goods lastGoods = (Goods)Ticket[lastIndex];
-                lastGoods.DecreaseDiscount = mLeftZK;
                 Ticket[lastIndex].DecreaseDiscount = mLeftZK;
             }
         }

@@ -101,7 +101,7 @@ namespace PromotionService.Proc.VipDiscount.DB
             }
             catch (Exception ex)
             {
-                msg = @"查询会员折扣单据出错: " + ex.Message.ToString();
+                msg = @"查询会员折扣单据出错: " + ex.Message;
                 return billList;
             }
             return billList;

@@ -91,8 +91,8 @@ namespace PromotionService.Proc.VipDiscount.Proc
                                 LogHelper.Info("", "计算会员折扣！商品价格小于会员价");
                                 continue;
                             }
-                            item.DiscountMoneyOne = CommonUtils.RoundMoney((double)(goods.Price - goods.VipPrice));
-                            item.DiscountOne = CommonUtils.RoundMoney((double)(goods.Price - goods.VipPrice));
+                            item.DiscountMoneyOne = CommonUtils.RoundMoney(goods.Price - goods.VipPrice);
+                            item.DiscountOne = CommonUtils.RoundMoney(goods.Price - goods.VipPrice);
                             item.DiscountRate = 1;
                         }
                         else
