@@ -130,16 +130,16 @@ namespace PromotionService.Proc.MBDiscount.Proc
 
         private static bool ExistsMBJZFA(int iMBJZID, List<TMbJzD> FMBJZFAList)
         {
-            bool flag = false;
+            bool bExists = false;
             for (int i = 0; i <= (FMBJZFAList.Count - 1); i++)
             {
                 if (FMBJZFAList[i].IZKDBH == iMBJZID)
                 {
-                    flag = true;
+                    bExists = true;
                     break;
                 }
             }
-            return flag;
+            return bExists;
         }
 
         public static void ProcessERP_MJ(List<Goods> Ticket, List<TMbJzD> FMBJZFAList)
